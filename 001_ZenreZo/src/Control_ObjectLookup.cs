@@ -373,7 +373,7 @@ namespace ZenreZo
         public void SetText(string value)
         {
             _isUserText = false;
-            cbObjects.Text = String.Empty;
+            cbObjects.Text = value;
         }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]

@@ -11,8 +11,6 @@ namespace Domain.GalreTec
 {
     public partial class BillingHelper
     {
-        private readonly ICBRequestManager _requestManager;
-
         private void SavePaymentUnallocated(PaymentSettings settings, PaymentCredit pcObject, bool unlockUnallocation = false)
         {
             string retainerUnallocationString = MesaUtilsBase.GetEnumDescription(PaymentUnallocatedObjectType.MatterRetainerBalance);

@@ -1711,7 +1711,7 @@ namespace Domain.GalreTec
                 {
                     // An error returned through the ref string is turned into an exception only to
                     // reach the shared logging below. It never leaves this method.
-                    savedPaymentId = billingHelper.SavePaymentCredit(payment, ref error, saveSilently: true);
+                    savedPaymentId = billingHelper.SavePaymentCredit(payment, ref error, fromPaymentProcessor: true);
                     if (!string.IsNullOrEmpty(error))
                     {
                         throw new Exception(error);
@@ -1780,7 +1780,7 @@ namespace Domain.GalreTec
                     Guid savedPaymentId = Guid.Empty;
                     try
                     {
-                        savedPaymentId = billingHelper.SavePaymentCredit(paymentConv, ref error, saveSilently: true);
+                        savedPaymentId = billingHelper.SavePaymentCredit(paymentConv, ref error, fromPaymentProcessor: true);
                         if (!string.IsNullOrEmpty(error))
                         {
                             throw new Exception(error);
@@ -2116,20 +2116,20 @@ namespace Domain.GalreTec
             switch (fromOption)
             {
                 case 1:
-                    ret.option = ConvFeeApplyOptions.InvoiceOnly;
+                    ret.option = ConvFeeApplyOptions.BillPayments;
                     break;
                 case 2:
-                    ret.option = ConvFeeApplyOptions.TopUp;
+                    ret.option = ConvFeeApplyOptions.TrustAndRetainerReplenishments;
                     break;
                 default:
-                    ret.option = ConvFeeApplyOptions.AllPayments;
+                    ret.option = ConvFeeApplyOptions.Both;
                     break;
 
             }
 
             if (ret.ApplyConvenienceFee)
             {
-                if (ret.option == ConvFeeApplyOptions.AllPayments)
+                if (ret.option == ConvFeeApplyOptions.Both)
                 {
                     if (convFeMinAmt < payment.AmountInDollars)
                     {
@@ -2137,7 +2137,7 @@ namespace Domain.GalreTec
                     }
                 }
 
-                if (ret.option == ConvFeeApplyOptions.InvoiceOnly)
+                if (ret.option == ConvFeeApplyOptions.BillPayments)
                 {
                     if (convFeMinAmt < ret.OperatingChargeAmount)
                     {
@@ -2145,7 +2145,7 @@ namespace Domain.GalreTec
                     }
                 }
 
-                if (ret.option == ConvFeeApplyOptions.TopUp)
+                if (ret.option == ConvFeeApplyOptions.TrustAndRetainerReplenishments)
                 {
                     if (ret.hasMultipleAccounts)
                     {
