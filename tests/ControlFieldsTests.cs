@@ -4,7 +4,9 @@ using System.Linq;
 using MesaUtilities;
 using Xunit;
 using ZenreZo;
-using ZenreZo.Controls;
+
+// WinForms under Mono is not safe to start from several threads at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {
@@ -19,6 +21,7 @@ namespace Tests
                 new FieldInformation { Label = "Name", FieldId = "name", DataType = "Text", Value = "Smith v. Jones" },
                 new FieldInformation { Label = "Billable", FieldId = "billable", DataType = "YesNo", Value = "True" },
                 new FieldInformation { Label = "Opened", FieldId = "opened", DataType = "Date", Value = "2026-03-01T00:00:00" },
+                new FieldInformation { Label = "Closed", FieldId = "closed", DataType = "Date" },
                 new FieldInformation { Label = "Notes", FieldId = "notes", DataType = "Memo", Required = true },
             });
 
@@ -28,6 +31,7 @@ namespace Tests
             Assert.Equal("Smith v. Jones", values["name"]);
             Assert.Equal("True", values["billable"]);
             Assert.Equal("2026-03-01T00:00:00", values["opened"]);
+            Assert.Equal("", values["closed"]);
             Assert.Equal("", values["notes"]);
             Assert.Equal("Not all required fields have value.", error);
 
