@@ -52,13 +52,14 @@ namespace MesaUtilities
     }
 
     /// <summary>
-    /// Fields of a deposit or credit that name its client.
+    /// Fields of a deposit or credit that name its client. Their numbers differ from those of
+    /// DepositTypeFields and CreditTypeFields, since all of them are written to one object.
     /// </summary>
     public enum CBFieldList
     {
-        DepositObjectAssociationIdField = 1
+        DepositObjectAssociationIdField = 101
         ,
-        DepositTenantIdField = 2
+        DepositTenantIdField = 102
     }
 
     public enum DepositTypeFields
