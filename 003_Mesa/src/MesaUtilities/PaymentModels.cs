@@ -72,6 +72,10 @@ namespace MesaUtilities
     /// </summary>
     public class PaymentUnallocated
     {
+        /// <summary>
+        /// The row's id on the server, which DeletePaymentUnallocated takes.
+        /// </summary>
+        public Guid Id { get; set; }
         public Guid PaymentId { get; set; }
         public DateTime EntryDate { get; set; }
         public decimal Amount { get; set; }

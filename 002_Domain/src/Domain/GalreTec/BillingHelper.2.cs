@@ -40,7 +40,7 @@ namespace Domain.GalreTec
                         if (tmpResult.Amount < 0)
                             matterTransType = MesaUtilsBase.GetEnumDescription(TrustTransactionTypes.RefundMatterPayment);
 
-                        string balanceType = tmpResult.ObjectType == trustUnallocationString ? "retainer" : "trust";
+                        string balanceType = tmpResult.ObjectType == retainerUnallocationString ? "retainer" : "trust";
                         // The wording depends only on how many unallocated rows the payment has:
                         // exactly one row gives "partially", any other count gives "fully".
                         string unapplied = pcObject.PaymentsUnallocated.Count == 1 ? "partially" : "fully";
@@ -688,7 +688,7 @@ namespace Domain.GalreTec
             {
                 if (checkModel.LinkedObjectId != Guid.Empty)
                 {
-                    if (checkModel.LinkedObjectId != transactionId.Value)
+                    if (checkModel.LinkedObjectId != transactionId)
                     {
                         _requestManager.DeleteObject(checkModel.LinkedObjectId.Value);
                     }

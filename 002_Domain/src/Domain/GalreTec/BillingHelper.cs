@@ -204,7 +204,7 @@ namespace Domain.GalreTec
                         if (pcObject.IsRetainerAccount)
                         {
                             savedTransaction = SaveTransaction(pcObject.TransactionId, transactionType, pcObject.BillableObjectId, null, pcObject.DateReceived, 0, pcObject.Amount, pcObject.PaymentCreditType, null, pcObject.Notes,
-                                string.Empty, pcObject.Id, null, pcObject.TrustAccountId.ToString(), null, pcObject.LiabilityAccountId, string.Empty, null, true);
+                                string.Empty, pcObject.Id, null, pcObject.TrustAccountId.ToString(), null, null, string.Empty, pcObject.LiabilityAccountId, true);
                         }
                         else
                         {

@@ -46,6 +46,10 @@ namespace MesaUtilities.VendorModels
 
     public class VendorBillPaymentUnallocated
     {
+        /// <summary>
+        /// The row's id on the server, which DeleteVendorBillPaymentUnallocated takes.
+        /// </summary>
+        public Guid Id { get; set; }
         public Guid PaymentId { get; set; }
         public DateTime EntryDate { get; set; }
         public decimal Amount { get; set; }
