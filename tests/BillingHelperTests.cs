@@ -31,9 +31,18 @@ namespace Tests
 
         public BillingHelperTests()
         {
-            _server.SetServerSetting("BillableClientLookup", MatterClientField);
-            _server.SetServerSetting("InvoiceBillableLookup", InvoiceMatterField);
-            _server.SetSettings(new PaymentSettings
+            Seed(_server, out _clientId, out _matterId, out _invoice1, out _invoice2);
+            _helper = new BillingHelper(_server);
+        }
+
+        /// <summary>
+        /// The payment settings, a client, a matter billed to it and its invoices of 250 and 400.
+        /// </summary>
+        internal static void Seed(InMemoryServer server, out Guid clientId, out Guid matterId, out Guid invoice1, out Guid invoice2)
+        {
+            server.SetServerSetting("BillableClientLookup", MatterClientField);
+            server.SetServerSetting("InvoiceBillableLookup", InvoiceMatterField);
+            server.SetSettings(new PaymentSettings
             {
                 ClientEnabled = true,
                 ClientObjectType = ClientType,
@@ -42,11 +51,10 @@ namespace Tests
                 BillableObjectFieldId = DepositMatterField,
                 CreditBillableObjectFieldId = CreditMatterField
             });
-            _clientId = _server.AddObject(ClientType, "Smith & Co");
-            _matterId = _server.AddObject(MatterType, "Smith v. Jones", new CBKeyValuePair(MatterType.GetFieldId(MatterClientField), _clientId.ToString()));
-            _invoice1 = _server.AddInvoice("INV-1", _matterId, 250, true, new DateTime(2026, 10, 1));
-            _invoice2 = _server.AddInvoice("INV-2", _matterId, 400, true, new DateTime(2026, 11, 1));
-            _helper = new BillingHelper(_server);
+            clientId = server.AddObject(ClientType, "Smith & Co");
+            matterId = server.AddObject(MatterType, "Smith v. Jones", new CBKeyValuePair(MatterType.GetFieldId(MatterClientField), clientId.ToString()));
+            invoice1 = server.AddInvoice("INV-1", matterId, 250, true, new DateTime(2026, 10, 1));
+            invoice2 = server.AddInvoice("INV-2", matterId, 400, true, new DateTime(2026, 11, 1));
         }
 
         private PaymentCredit NewDeposit(decimal amount, params PaymentCreditDistribution[] distributions)

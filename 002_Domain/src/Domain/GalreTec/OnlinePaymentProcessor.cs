@@ -25,6 +25,11 @@ namespace Domain.GalreTec
         private const string STRIPE_LIVE_KEY = "<STRIPE_LIVE_SECRET_KEY>";
         private const string STRIPE_TEST_KEY = "<STRIPE_TEST_SECRET_KEY>";
 
+        /// <summary>
+        /// The LawPay gateway's base address; the merchant, charge and void requests are built on it.
+        /// </summary>
+        public static string LawPayBaseUrl { get; set; } = "https://api.chargeio.com/v1";
+
         #endregion fields
 
         #region Instance members (18)
@@ -462,7 +467,7 @@ namespace Domain.GalreTec
         {
             RestRequest request = new RestRequest(Method.GET);
 
-            RestClientTls12 client = new RestClientTls12("https://api.chargeio.com/v1/merchant");
+            RestClientTls12 client = new RestClientTls12(LawPayBaseUrl + "/merchant");
             client.Authenticator = new HttpBasicAuthenticator(secretKey, string.Empty);
 
             var result = await client.ExecuteTaskAsync(request);
@@ -530,7 +535,7 @@ namespace Domain.GalreTec
         {
             RestRequest request = new RestRequest(Method.GET);
 
-            RestClientTls12 client = new RestClientTls12("https://api.chargeio.com/v1/merchant");
+            RestClientTls12 client = new RestClientTls12(LawPayBaseUrl + "/merchant");
             client.Authenticator = new HttpBasicAuthenticator(secretKey, string.Empty);
 
             var result = await client.ExecuteTaskAsync(request);
@@ -1298,7 +1303,7 @@ namespace Domain.GalreTec
                 LawPayChargeRequest chargeRequest = new LawPayChargeRequest(token, accountId, amountInDollars);
                 request.AddJsonBody(chargeRequest);
 
-                RestClientTls12 client = new RestClientTls12("https://api.chargeio.com/v1/charges");
+                RestClientTls12 client = new RestClientTls12(LawPayBaseUrl + "/charges");
                 client.Authenticator = new HttpBasicAuthenticator(secretKey, string.Empty);
 
                 var result = await client.ExecuteTaskAsync(request);
@@ -1330,7 +1335,7 @@ namespace Domain.GalreTec
                 throw new Exception("This merchant has not authorized credit card transactions.");
             }
 
-            string url = string.Format("https://api.chargeio.com/v1/transactions/{0}/void", transactionid);
+            string url = string.Format("{0}/transactions/{1}/void", LawPayBaseUrl, transactionid);
 
             RestRequest request = new RestRequest(Method.POST);
             // Without a reference there is no body, so the JSON content type is added by hand for
