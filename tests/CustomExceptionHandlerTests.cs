@@ -75,10 +75,12 @@ namespace Tests
         public void AThreadAbortIsIgnored()
         {
             bool returned = false;
+            ManualResetEvent waiting = new ManualResetEvent(false);
             Thread thread = new Thread(() =>
             {
                 try
                 {
+                    waiting.Set();
                     Thread.Sleep(Timeout.Infinite);
                 }
                 catch (ThreadAbortException abort)
@@ -88,7 +90,7 @@ namespace Tests
                 }
             });
             thread.Start();
-            Thread.Sleep(100);
+            waiting.WaitOne();
             thread.Abort();
             thread.Join();
 
