@@ -15,10 +15,14 @@ namespace Tests
     public class CustomExceptionHandlerTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        private readonly string _events;
+        private readonly string _logPath;
 
         public CustomExceptionHandlerTests()
         {
-            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(_folder, "events"));
+            _events = Path.Combine(_folder, "events");
+            _logPath = Path.Combine(_folder, "Torlaro", "WordAddinException.log");
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + _events);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _folder);
         }
 
@@ -34,14 +38,12 @@ namespace Tests
 
         private string LogFile()
         {
-            string path = Path.Combine(_folder, "Torlaro", "WordAddinException.log");
-            return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+            return File.Exists(_logPath) ? File.ReadAllText(_logPath) : string.Empty;
         }
 
         private string EventEntries()
         {
-            string events = Path.Combine(_folder, "events");
-            return Directory.Exists(events) ? string.Concat(Directory.GetFiles(events, "*", SearchOption.AllDirectories).Select(File.ReadAllText)) : string.Empty;
+            return Directory.Exists(_events) ? string.Concat(Directory.GetFiles(_events, "*", SearchOption.AllDirectories).Select(File.ReadAllText)) : string.Empty;
         }
 
         [Fact]
@@ -62,7 +64,7 @@ namespace Tests
             InvalidOperationException error = new InvalidOperationException("Disk full");
             Assert.Same(error, Assert.Throws<InvalidOperationException>(() => CustomExceptionHandler.HandleException("Saving failed", error, ErrorAction.Rethrow | ErrorAction.LogOnly)));
             Assert.Contains("Disk full", LogFile());
-            File.Delete(Path.Combine(_folder, "Torlaro", "WordAddinException.log"));
+            File.Delete(_logPath);
 
             // The security error inside is thrown in place of the one given.
             SecurityException denied = new SecurityException("No access to this matter");
