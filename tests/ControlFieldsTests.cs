@@ -73,6 +73,27 @@ namespace Tests
         }
 
         [Fact]
+        public void StoredNumbersOutside0To100AndADropDownValueOtherThanItsTextReadBackAsStored()
+        {
+            DropDownValue[] stages = { new DropDownValue { DisplayText = "Discovery", Value = "D" }, new DropDownValue { DisplayText = "Trial", Value = "T" } };
+            _form.LoadControls(new List<FieldInformation>
+            {
+                new FieldInformation { Label = "Hours", FieldId = "hours", DataType = "Number", Value = "150" },
+                new FieldInformation { Label = "Adjustment", FieldId = "adjustment", DataType = "Number", Value = "-20" },
+                new FieldInformation { Label = "Stage", FieldId = "stage", Value = "T", DropDownValues = stages, Required = true }
+            });
+
+            string error;
+            Dictionary<string, string> values = Values(out error);
+
+            Assert.Null(error);
+            Assert.Equal(150m, decimal.Parse(values["hours"]));
+            Assert.Equal(-20m, decimal.Parse(values["adjustment"]));
+            Assert.Equal("T", values["stage"]);
+            Assert.Equal("Trial", Editor("stage").Text);
+        }
+
+        [Fact]
         public void AnEmptyRequiredFieldIsMarkedAndChangedOnlyGivesTheChangedValues()
         {
             ErrorProvider marks = (ErrorProvider)typeof(Control_Fields).GetField("errorProvider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_form);

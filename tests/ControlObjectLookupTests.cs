@@ -114,6 +114,25 @@ namespace Tests
         }
 
         [Fact]
+        public void EachPauseInTypingAsksTheServerOnce()
+        {
+            ChooseType(1);
+            foreach (string text in new[] { "smi", "smit", "smith" })
+            {
+                int asked = _server.SuggestionQueries.Count;
+                Type(text);
+                Stopwatch watch = Stopwatch.StartNew();
+                while (_server.SuggestionQueries.Count == asked && watch.ElapsedMilliseconds < 5000)
+                {
+                    Application.DoEvents();
+                }
+            }
+
+            Assert.Equal(new[] { "smi", "smit", "smith" }, _server.SuggestionQueries);
+            Assert.Equal(new[] { "Smith & Co", "Smithers Ltd" }, Shown(2));
+        }
+
+        [Fact]
         public void SetValueShowsAStoredObjectAndIsEnabledTurnsBothBoxes()
         {
             _lookup.Value = new NameGuidType { Type = ClientType, GuidId = _smithId, Name = "Smith & Co" };

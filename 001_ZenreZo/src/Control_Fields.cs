@@ -49,7 +49,11 @@ namespace ZenreZo
         public void LoadControls(List<FieldInformation> fields)
         {
             // Old editors must go, because GetControls finds editors by name and would otherwise
-            // hit earlier rows.
+            // hit earlier rows. They are disposed too, so a reload frees their window handles.
+            for (int i = Controls.Count - 1; i >= 0; i--)
+            {
+                Controls[i].Dispose();
+            }
             Controls.Clear();
             // Holds the caller's list itself, which GetControls later walks.
             _Fields = fields;
@@ -88,6 +92,12 @@ namespace ZenreZo
                         cbDropDownPickList.DisplayMember = "DisplayText";
                         cbDropDownPickList.ValueMember = "Value";
                         cbDropDownPickList.Text = field.Value;
+                        // The stored value is an item's Value, which may differ from its text.
+                        DropDownValue storedItem = field.DropDownValues.FirstOrDefault(item => item.Value == field.Value);
+                        if (storedItem != null)
+                        {
+                            cbDropDownPickList.SelectedItem = storedItem;
+                        }
                         control = cbDropDownPickList;
                         break;
 
@@ -101,9 +111,9 @@ namespace ZenreZo
                         break;
 
                     case CBfieldTypes.NUMBER:
-                        // No Minimum or Maximum is set, so the NumericUpDown default range of 0 to
-                        // 100 applies.
-                        control = new NumericUpDown { Text = field.Value, DecimalPlaces = 2, Increment = 1 };
+                        // The range takes any decimal, so a stored value outside the default 0 to
+                        // 100 is kept. The text comes last, after the places that reformat it.
+                        control = new NumericUpDown { Minimum = decimal.MinValue, Maximum = decimal.MaxValue, DecimalPlaces = 2, Increment = 1, Text = field.Value };
                         break;
 
                     // Add a default to Textboxes so that we do not have to write them all

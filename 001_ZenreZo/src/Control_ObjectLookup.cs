@@ -45,6 +45,7 @@ namespace ZenreZo
         {
             if (cbObjects.Enabled)
             {
+                cbObjects.Select();
                 cbObjects.SelectAll();
             }
             else
@@ -221,6 +222,9 @@ namespace ZenreZo
                 autocompleteTimer.Stop();
                 autocompleteTimer = new Timer();
             }
+            // A timer stopped by its tick is reused, so its last handler goes before one is added.
+            autocompleteTimer.Tick -= DelayDropDown;
+            autocompleteTimer.Tick -= AutoComplete;
 
             // An emptied box closes the list and drops its items instead of searching.
             if (cbObjects.Text.Length == 0)

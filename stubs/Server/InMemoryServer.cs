@@ -68,6 +68,11 @@ namespace ServerStandIn
         /// </summary>
         public List<object> Entities { get; } = new List<object>();
 
+        /// <summary>
+        /// The queries GetSuggestions was asked, in order.
+        /// </summary>
+        public List<string> SuggestionQueries { get; } = new List<string>();
+
         #endregion
 
         #region Seeding
@@ -186,6 +191,7 @@ namespace ServerStandIn
 
         public ListItem[] GetSuggestions(int objectType, string query, int maxResults, int startIndex)
         {
+            SuggestionQueries.Add(query);
             IEnumerable<StoredObject> found = Objects.Values
                 .Where(x => x.ObjectType == objectType && (query == "*" || (x.Name ?? string.Empty).IndexOf(query, StringComparison.OrdinalIgnoreCase) >= 0))
                 .OrderBy(x => x.Name)
