@@ -172,6 +172,41 @@ namespace Tests
             Assert.Single(_gateway.Charges);
         }
 
+        private IEnumerable<string> TrustDeposits()
+        {
+            return Stored(CBObjectTypes.GlEntryTransactionType).Select(x => x.Get((int)GlEntryTransactionTypeFields.TrustAccountId) + ":" + x.Get((int)GlEntryTransactionTypeFields.Credit));
+        }
+
+        [Theory]
+        [InlineData(false, "trust:88000")]
+        [InlineData(true, "operating:88000")]
+        public async Task ATrustMerchantDepositsEachReplenishmentOnceBesideTheBillsInTheDefaultAccount(bool retainers, string charge)
+        {
+            UseLawPay("operating", "trust", onlyFromTrust: true);
+            _server.TrustAccounts[_matterId][0].IsRetainer = retainers;
+            _server.TrustAccounts[_matterId].Add(new InvoiceTrustModel { TrustAccountId = 4, LiabilityAccountId = 22, IsRetainer = retainers, TrustReplenishmentRequired = 80 });
+
+            await _processor.ChargeCard(Payment(880));
+
+            Assert.Equal(new[] { charge }, _gateway.Charges.Select(x => x.AccountId + ":" + x.Amount));
+            Assert.Equal(new[] { "3:800", "4:80" }, TrustDeposits());
+        }
+
+        [Fact]
+        public async Task AnOverpaymentToTrustIsChargedToTheTrustAccountAndNeedsADefaultTrustAccount()
+        {
+            UseLawPay("operating", "trust", allowOverpayments: true);
+            _server.TrustAccounts[_matterId][0].TrustReplenishmentRequired = 0;
+            _server.TrustAccounts[_matterId][0].IsDefault = false;
+            await Refused(Payment(700), "Unable to determine the trust or retainer account to add your payment to.");
+
+            _server.TrustAccounts[_matterId][0].IsDefault = true;
+            await _processor.ChargeCard(Payment(700));
+
+            Assert.Equal(new[] { "operating:65000", "trust:5000" }, _gateway.Charges.Select(x => x.AccountId + ":" + x.Amount));
+            Assert.Equal(new[] { "3:50" }, TrustDeposits());
+        }
+
         [Fact]
         public async Task TheConvenienceFeeIsChargedAndRecordedWithItsTax()
         {
@@ -267,9 +302,11 @@ namespace Tests
         [InlineData(1, "BillPayments", 19.50)]
         [InlineData(2, "TrustAndRetainerReplenishments", 4.50)]
         [InlineData(3, "Both", 24.00)]
-        public async Task TheFeeQuoteFollowsTheApplyOption(int applyOption, string applyOptionName, decimal fee)
+        [InlineData(2, "TrustAndRetainerReplenishments", 4.50, false)]
+        public async Task TheFeeQuoteFollowsTheApplyOption(int applyOption, string applyOptionName, decimal fee, bool defaultTrustAccount = true)
         {
             UseConvenienceFee(applyOption, taxable: false);
+            _server.TrustAccounts[_matterId][0].IsDefault = defaultTrustAccount;
 
             ConvFeeDetails quote = await _processor.GetConvFeeDetailsForPayment(Payment(800));
 
@@ -341,6 +378,12 @@ namespace Tests
 
             _server.TrustAccounts[_matterId][0].IsRetainer = false;
             UseLawPay("operating", null);
+            settings = await OnlinePaymentProcessor.GetSettings(_server, false, _invoice1);
+            Assert.False(await _processor.ValidateOverpaymentsToTrust(_invoice1, settings));
+
+            // A matter with no trust account at all.
+            _server.TrustAccounts.Remove(_matterId);
+            UseLawPay("operating", "trust");
             settings = await OnlinePaymentProcessor.GetSettings(_server, false, _invoice1);
             Assert.False(await _processor.ValidateOverpaymentsToTrust(_invoice1, settings));
         }

@@ -121,6 +121,8 @@ namespace MesaUtilities
         Amount = 3
         ,
         DistributionDate = 4
+        ,
+        BillableId = 5
     }
 
     public enum CreditedPaymentDistributionTypeFields

@@ -325,7 +325,7 @@ namespace Domain.GalreTec
 
         public Guid SaveVendorBillPaymentCheck(VendorBillPayment billPayment)
         {
-            var checkId = SaveCheck(checkId: billPayment.CheckId, checkDate: billPayment.DateReceived.ToShortDateString(),
+            var checkId = SaveCheck(checkId: billPayment.CheckId, checkDate: billPayment.DateReceived.ToIsoString(),
                 accountId: billPayment.AccountId, amount: billPayment.Amount, vendorId: billPayment.VendorId,
                 vendorBillPaymentId: billPayment.Id, notes: billPayment.Notes, canSaveCheckNumber: true,
                 checknumber: billPayment.ReferenceNumber, toBePrinted: billPayment.ToBePrinted);

@@ -290,7 +290,7 @@ namespace Domain.GalreTec
                                 // payment's billable id. An empty Guid is treated the same as null
                                 // here.
                                 var billableIdValue = (di.BillableId.GetValueOrDefault() != Guid.Empty ? di.BillableId.Value : pcObject.BillableObjectId).ToString();
-                                var billableIdFieldId = di.IsCredit ? (int)CreditedPaymentDistributionTypeFields.BillableId : (int)CreditedPaymentDistributionTypeFields.BillableId;
+                                var billableIdFieldId = di.IsCredit ? (int)CreditedPaymentDistributionTypeFields.BillableId : (int)PaymentDistributionTypeFields.BillableId;
                                 cbDValues.Add(new CBKeyValuePair { Key = cbDObject.ObjectType.GetFieldId(billableIdFieldId), Value = billableIdValue });
 
                                 // This flag tells the save not to auto-allocate, so each

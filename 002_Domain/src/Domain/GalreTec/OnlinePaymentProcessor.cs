@@ -585,9 +585,9 @@ namespace Domain.GalreTec
 
         /// <summary>
         /// Reports whether a payment on this invoice may overpay into trust. It returns false when
-        /// the only replenishment is a retainer, when the default account is a retainer, when no
-        /// LawPay trust account exists for the current mode, or when the settings lack the Trust
-        /// flag. Every failing check is evaluated; none returns early.
+        /// the only replenishment is a retainer, when the default account is a retainer or missing,
+        /// when no LawPay trust account exists for the current mode, or when the settings lack the
+        /// Trust flag. Every failing check is evaluated; none returns early.
         /// </summary>
         public async Task<bool> ValidateOverpaymentsToTrust(Guid invoiceId, PaymentProcessorSettings settings)
         {
@@ -636,7 +636,7 @@ namespace Domain.GalreTec
                 ret = false;
             }
 
-            if (!multipleAccounts && details.TrustOrRetainerAccountOnBill == null && details.TrustAccount.IsRetainer)
+            if (!multipleAccounts && details.TrustOrRetainerAccountOnBill == null && (details.TrustAccount == null || details.TrustAccount.IsRetainer))
             {
                 ret = false;
             }
@@ -886,7 +886,7 @@ namespace Domain.GalreTec
                 if (ret.hasMultipleAccounts && ret.TrustChargeAmount > 0 && ret.TrustAccountsForReplenishment.Count() == 0 && ret.RetainerAccountsForReplenishment.Count() == 0 && !overpaymentsToTrust)
                 { throw new ValidationException("Unable to determine the trust or retainer replenishment to add your payment to."); }
 
-                if (ret.Settings.AccountType == PaymentProcessorAccountType.Trust && ret.TrustAccount == null)
+                if ((ret.Settings.AccountType == PaymentProcessorAccountType.Trust || !ret.hasMultipleAccounts && ret.TrustOrRetainerAccountOnBill == null) && ret.TrustAccount == null)
                 { throw new ValidationException("Unable to determine the trust or retainer account to add your payment to."); }
 
 
@@ -1133,7 +1133,7 @@ namespace Domain.GalreTec
                         {
                             trust1Charge = await SendToLawPay(secretKey, payment.Token2, trustAccount, details.TotalChargeAmount);
                         }
-                        else if (details.TrustOrRetainerAccountOnBill != null && !details.TrustOrRetainerAccountOnBill.IsRetainer)
+                        else if (details.TrustOrRetainerAccountOnBill == null || !details.TrustOrRetainerAccountOnBill.IsRetainer)
                         {
                             trust1Charge = await SendToLawPay(secretKey, payment.Token2, trustAccount, details.TrustChargeAmount);
                         }
@@ -1401,18 +1401,24 @@ namespace Domain.GalreTec
                     bankAccountId = -1;
                 }
                 decimal amountToUse = details.OperatingChargeAmount;
-                // The default account's own replenishment is folded into this deposit and removed
-                // from its list, so the loops below do not deposit it a second time.
+                // The default account's own replenishment is folded into this deposit, taken off
+                // the amount to split and removed from its list, so the loops below do not deposit
+                // it a second time.
                 if (details.hasMultipleAccounts)
                 {
+                    decimal ownReplenishment;
                     if (details.RetainerAccountsForReplenishment.Where(x => x.TrustAccountId == details.TrustAccount.TrustAccountId).Any())
                     {
-                        amountToUse = amountToUse + details.AmountToOperating;
+                        ownReplenishment = details.RetainerAccountsForReplenishment.Where(x => x.TrustAccountId == details.TrustAccount.TrustAccountId).Sum(x => x.TrustReplenishmentRequired);
+                        amountToUse = amountToUse + ownReplenishment;
+                        details.AmountToOperating = details.AmountToOperating - ownReplenishment;
                         details.RetainerAccountsForReplenishment.RemoveAll(x => x.TrustAccountId == details.TrustAccount.TrustAccountId);
                     }
                     else if (details.TrustAccountsForReplenishment.Where(x => x.TrustAccountId == details.TrustAccount.TrustAccountId).Any())
                     {
-                        amountToUse = amountToUse + details.AmountToDepositToTrust;
+                        ownReplenishment = details.TrustAccountsForReplenishment.Where(x => x.TrustAccountId == details.TrustAccount.TrustAccountId).Sum(x => x.TrustReplenishmentRequired);
+                        amountToUse = amountToUse + ownReplenishment;
+                        details.AmountToDepositToTrust = details.AmountToDepositToTrust - ownReplenishment;
                         details.TrustAccountsForReplenishment.RemoveAll(x => x.TrustAccountId == details.TrustAccount.TrustAccountId);
                     }
                 }
@@ -2159,7 +2165,7 @@ namespace Domain.GalreTec
                             ret.TotalConvenienceFeeWithTax = (ret.AmountToOperating + ret.AmountToDepositToTrust) * convFeeRate;
                         }
                     }
-                    else if (ret.TrustAccount.IsRetainer && convFeMinAmt < ret.AmountToOperating)
+                    else if (ret.TrustAccount != null && ret.TrustAccount.IsRetainer && convFeMinAmt < ret.AmountToOperating)
                     {
                         ret.TotalConvenienceFeeWithTax = ret.AmountToOperating * convFeeRate;
                     }
