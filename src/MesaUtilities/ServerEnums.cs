@@ -20,7 +20,8 @@ namespace MesaUtilities
     }
 
     /// <summary>
-    /// The server's object types, as BillingHelper.2.cs names them; see CBObjectTypes.
+    /// The server's object types, as BillingHelper.VendorPaymentsAndChecks.cs names them; see
+    /// CBObjectTypes.
     /// </summary>
     public enum CBObjectType
     {
