@@ -54,10 +54,10 @@ namespace Domain.GalreTec
                         // For a negative amount while unlocking, the existing trust transaction
                         // keeps its id here, and a new transaction is saved with an empty object
                         // id. The old one is then pointed at the new one below.
-                        var fakeUnallocationId = Guid.Empty;
+                        var oldTransactionId = Guid.Empty;
                         if (tmpResult.Amount < 0 && unlockUnallocation)
                         {
-                            fakeUnallocationId = tmpObjectId;
+                            oldTransactionId = tmpObjectId;
                             tmpResult.ObjectId = Guid.Empty;
                             tmpObjectId = Guid.Empty;
                         }
@@ -83,7 +83,7 @@ namespace Domain.GalreTec
                         // having returned a record in the negative-amount unlock case.
                         if (tmpResult.Amount < 0 && unlockUnallocation)
                         {
-                            _requestManager.SaveObject(fakeUnallocationId, (int)CBObjectType.Transaction, new CBKeyValuePair(MesaUtilsBase.GetFieldId((int)CBObjectType.Transaction, (int)PaymentUnallocatedFieldEnum.TrustTransactionId), insertedTransaction.ID));
+                            _requestManager.SaveObject(oldTransactionId, (int)CBObjectType.Transaction, new CBKeyValuePair(MesaUtilsBase.GetFieldId((int)CBObjectType.Transaction, (int)PaymentUnallocatedFieldEnum.TrustTransactionId), insertedTransaction.ID));
                         }
 
                         // On success the row's ObjectId is replaced by the saved transaction's id
@@ -208,19 +208,19 @@ namespace Domain.GalreTec
 
             // Credits store their payment type under the credit object's field id, while the other
             // fields use the payment object's ids.
-            int vendorBillPaymentFiledValue = (int)VendorBillPaymentFieldEnum.VendorBillPaymentType;
+            int vendorBillPaymentTypeFieldId = (int)VendorBillPaymentFieldEnum.VendorBillPaymentType;
             if (pcObject.IsCredit)
             {
-                vendorBillPaymentFiledValue = (int)VendorBillPaymentCreditFieldEnum.VendorBillPaymentType;
+                vendorBillPaymentTypeFieldId = (int)VendorBillPaymentCreditFieldEnum.VendorBillPaymentType;
             }
 
             fieldCollection.Add(new CBKeyValuePair()
             {
-                Key = MesaUtilsBase.GetFieldId(cbInfo.ObjectType, vendorBillPaymentFiledValue),
-                Value = string.IsNullOrEmpty(pcObject.VendorBillPaymentType) ? string.Empty : pcObject.VendorBillPaymentType.ToString()
+                Key = MesaUtilsBase.GetFieldId(cbInfo.ObjectType, vendorBillPaymentTypeFieldId),
+                Value = string.IsNullOrEmpty(pcObject.VendorBillPaymentType) ? string.Empty : pcObject.VendorBillPaymentType
             });
 
-            fieldCollection.Add(new CBKeyValuePair() { Key = MesaUtilsBase.GetFieldId((int)CBObjectType.VendorBillPayment, (int)(VendorBillPaymentFieldEnum.ReferenceNumber)), Value = string.IsNullOrEmpty(pcObject.ReferenceNumber) ? string.Empty : pcObject.ReferenceNumber.ToString() });
+            fieldCollection.Add(new CBKeyValuePair() { Key = MesaUtilsBase.GetFieldId((int)CBObjectType.VendorBillPayment, (int)(VendorBillPaymentFieldEnum.ReferenceNumber)), Value = string.IsNullOrEmpty(pcObject.ReferenceNumber) ? string.Empty : pcObject.ReferenceNumber });
             fieldCollection.Add(new CBKeyValuePair() { Key = MesaUtilsBase.GetFieldId((int)CBObjectType.VendorBillPayment, (int)(VendorBillPaymentFieldEnum.Memo)), Value = string.IsNullOrEmpty(pcObject.Notes) ? string.Empty : pcObject.Notes });
 
             // Only check payments can stay marked for printing; every other type is forced to
@@ -325,12 +325,10 @@ namespace Domain.GalreTec
 
         public Guid SaveVendorBillPaymentCheck(VendorBillPayment billPayment)
         {
-            var checkId = SaveCheck(checkId: billPayment.CheckId, checkDate: billPayment.DateReceived.ToIsoString(),
+            return SaveCheck(checkId: billPayment.CheckId, checkDate: billPayment.DateReceived.ToIsoString(),
                 accountId: billPayment.AccountId, amount: billPayment.Amount, vendorId: billPayment.VendorId,
                 vendorBillPaymentId: billPayment.Id, notes: billPayment.Notes, canSaveCheckNumber: true,
                 checknumber: billPayment.ReferenceNumber, toBePrinted: billPayment.ToBePrinted);
-
-            return checkId;
         }
 
         public Guid SaveTrustTransactionCheck(AccountTransaction transaction, bool canSaveCheckNumber = false,
@@ -359,17 +357,14 @@ namespace Domain.GalreTec
                 {
                     int accountId = 0;
                     int liabilityAccountId = 0;
-                    int? tmpAccountId = null;
 
                     // The check is drawn on the transaction's own account as returned here; the
                     // liability account is not used.
                     _requestManager.GetTrustTransactionAccounts(transaction.TransactionId,
                         out accountId, out liabilityAccountId);
 
-                    tmpAccountId = accountId;
-
                     checkId = SaveCheck(checkId: checkId, checkDate: transaction.PostedDate.ToIsoString(),
-                        accountId: (int)tmpAccountId, amount: amount,
+                        accountId: accountId, amount: amount,
                         trustTransactionId: transaction.TransactionId, notes: notes, canSaveCheckNumber: canSaveCheckNumber,
                         checknumber: checkNumber, toBePrinted: transaction.TrustCheckToBePrinted);
 
@@ -441,7 +436,6 @@ namespace Domain.GalreTec
         {
             // Creating the field collection with the data to be updated
             CBKeyValuePairCollection fieldCollection = new CBKeyValuePairCollection();
-            var checkAccountId = -999;
 
             CBObjectInfo infoObject = new CBObjectInfo()
             {
@@ -488,7 +482,6 @@ namespace Domain.GalreTec
             }
 
             fieldCollection.Add((int)CBObjectType.Check, (int)CheckFieldEnum.CheckAccountId, accountId.ToString());
-            checkAccountId = accountId;
 
             fieldCollection.Add((int)CBObjectType.Check, (int)CheckFieldEnum.Notes, notes ?? "");
 
@@ -531,7 +524,7 @@ namespace Domain.GalreTec
             // The match is made only when a bank-feed transaction id is given. See
             // SavePlaidTransactionMatch.
             this.SavePlaidTransactionMatch(plaidTransactionId, savedCheckId,
-                (int)CBObjectType.Check, results.Name, checkAccountId);
+                (int)CBObjectType.Check, results.Name, accountId);
 
             return results.ID.ParseGuid();
         }
@@ -659,10 +652,9 @@ namespace Domain.GalreTec
                 _requestManager.SaveObject(transactionId.Value, (int)CBObjectType.Transaction, transactionFields.ToArray());
             }
 
-            CheckObjectModel checkModel = new CheckObjectModel();
             // The check is read before it is overwritten so that its memo can be kept after the
             // void prefix.
-            checkModel = _requestManager.GetCheckObject(checkId);
+            CheckObjectModel checkModel = _requestManager.GetCheckObject(checkId);
             List<CBKeyValuePair> fieldList = new List<CBKeyValuePair>();
             fieldList.Add(new CBKeyValuePair()
             {

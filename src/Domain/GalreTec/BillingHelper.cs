@@ -132,11 +132,11 @@ namespace Domain.GalreTec
             var paymentCreditTypeFieldId = pcObject.IsCredit ? (int)CreditTypeFields.PaymentCreditType : (int)DepositTypeFields.PaymentCreditType;
             // A null or empty text value is stored as an empty string, so the field is cleared
             // rather than left unchanged.
-            cbVals.Add(new CBKeyValuePair { Key = cbInfo.ObjectType.GetFieldId(paymentCreditTypeFieldId), Value = string.IsNullOrEmpty(pcObject.PaymentCreditType) ? string.Empty : pcObject.PaymentCreditType.ToString() });
+            cbVals.Add(new CBKeyValuePair { Key = cbInfo.ObjectType.GetFieldId(paymentCreditTypeFieldId), Value = string.IsNullOrEmpty(pcObject.PaymentCreditType) ? string.Empty : pcObject.PaymentCreditType });
 
             //Add Reference Number
             var refNumFieldId = pcObject.IsCredit ? (int)CreditTypeFields.ReferenceNumber : (int)DepositTypeFields.ReferenceNumber;
-            cbVals.Add(new CBKeyValuePair { Key = cbInfo.ObjectType.GetFieldId(refNumFieldId), Value = string.IsNullOrEmpty(pcObject.ReferenceNumber) ? string.Empty : pcObject.ReferenceNumber.ToString() });
+            cbVals.Add(new CBKeyValuePair { Key = cbInfo.ObjectType.GetFieldId(refNumFieldId), Value = string.IsNullOrEmpty(pcObject.ReferenceNumber) ? string.Empty : pcObject.ReferenceNumber });
 
             //Add notes
             var notesFieldId = pcObject.IsCredit ? (int)CreditTypeFields.Notes : (int)DepositTypeFields.Notes;

@@ -99,7 +99,7 @@ namespace Domain.GalreTec
         public async Task<ConvFeeDetails> GetConvFeeDetailsForPayment(PaymentToProcess payment)
         {
             PaymentProcessingDetails details = new PaymentProcessingDetails();
-            ConvFeeDetails convFeeDetailForPayemnt = new ConvFeeDetails();
+            ConvFeeDetails convFeeDetailForPayment = new ConvFeeDetails();
             bool usePrebills = _requestManager.GetServerSettingBool(Mesa.MesaSysSettingsKeys.UsePrebills, false);
 
             if (payment == null)
@@ -221,15 +221,15 @@ namespace Domain.GalreTec
                 }
             }
 
-            // Runs last because the TopUp and InvoiceOnly fee options read the operating and
-            // replenishment amounts set above.
+            // Runs last because the TrustAndRetainerReplenishments and BillPayments fee options
+            // read the operating and replenishment amounts set above.
             ConvFeeCalculations(payment, ref details);
 
-            convFeeDetailForPayemnt.TotalConvenienceFeeWithTax = details.TotalConvenienceFeeWithTax;
-            convFeeDetailForPayemnt.ConvenienceFee = details.ConvenienceFee;
-            convFeeDetailForPayemnt.ConvenienceFeeTax = details.ConvenienceFeeTax;
-            convFeeDetailForPayemnt.ApplyOption = MesaUtilsBase.GetEnumDescription(details.option);
-            return convFeeDetailForPayemnt;
+            convFeeDetailForPayment.TotalConvenienceFeeWithTax = details.TotalConvenienceFeeWithTax;
+            convFeeDetailForPayment.ConvenienceFee = details.ConvenienceFee;
+            convFeeDetailForPayment.ConvenienceFeeTax = details.ConvenienceFeeTax;
+            convFeeDetailForPayment.ApplyOption = MesaUtilsBase.GetEnumDescription(details.option);
+            return convFeeDetailForPayment;
         }
 
         #endregion methods
@@ -595,7 +595,7 @@ namespace Domain.GalreTec
 
             PaymentProcessingDetails details = new PaymentProcessingDetails();
 
-            details.CurrentBillId = MesaUtilsBase.ParseGuid(invoiceId);
+            details.CurrentBillId = invoiceId;
 
             GetCurrentBillDetails(ref details);
             bool multipleAccounts = false;
@@ -722,9 +722,9 @@ namespace Domain.GalreTec
                 }
             }
             ret.Settings = await GetSettings(_requestManager, false, ret.CurrentBillId);
-            // The cast assumes GeneralSettings is a GeneralPaymentSettings. This flag decides
-            // whether money beyond what is owed may be accepted and placed in trust.
-            bool overpaymentsToTrust = ((GeneralPaymentSettings)ret.Settings.GeneralSettings).AllowOverpaymentsToTrust;
+            // This flag decides whether money beyond what is owed may be accepted and placed in
+            // trust.
+            bool overpaymentsToTrust = ret.Settings.GeneralSettings.AllowOverpaymentsToTrust;
             _log.ProcessorName = ret.Settings.ActiveProcessor.ToString();
             _log.AccountTypeName = ret.Settings.AccountType.ToString();
             ret.ChargeDescription = string.Format("Payment for {0}", ret.CurrentBillName);
@@ -796,7 +796,7 @@ namespace Domain.GalreTec
                     || (overpaymentsToTrust && payment.AmountInDollars - ret.OperatingChargeAmount < ret.TotalTrustReplenishmentRequired + ret.TotalRetainerReplenishmentRequired))
                 {
                     throw new ValidationException(
-                                string.Format("Unable to process your payment. Partial payments cannot be split among replenishments."));
+                                "Unable to process your payment. Partial payments cannot be split among replenishments.");
                 }
             }
 
@@ -807,7 +807,7 @@ namespace Domain.GalreTec
                 if ((payment.AmountInDollars - ret.OperatingChargeAmount > ret.TotalTrustReplenishmentRequired + ret.TotalRetainerReplenishmentRequired))
                 {
                     throw new ValidationException(
-                                string.Format("Unable to process your payment. Overpayments cannot be made to retainer accounts."));
+                                "Unable to process your payment. Overpayments cannot be made to retainer accounts.");
                 }
             }
 
@@ -891,8 +891,8 @@ namespace Domain.GalreTec
 
 
             }
-            // The fee is computed last because the InvoiceOnly and TopUp options read the amounts
-            // worked out above.
+            // The fee is computed last because the BillPayments and TrustAndRetainerReplenishments
+            // options read the amounts worked out above.
             ConvFeeCalculations(payment, ref ret);
 
 
@@ -914,8 +914,7 @@ namespace Domain.GalreTec
             }
             else if (details.Settings.ActiveProcessor == PaymentProcessor.LawPay)
             {
-                OnlinePaymentReceipt receipt = await SendToLawPay(details, payment);
-                return receipt;
+                return await SendToLawPay(details, payment);
             }
             throw new Exception("This merchant has not authorized credit card transactions.");
         }
@@ -2040,8 +2039,7 @@ namespace Domain.GalreTec
         /// </summary>
         private InvoiceTrustModel GetDefaultTrustAccount(Guid billableId, Guid invoiceId)
         {
-            List<InvoiceTrustModel> accounts = new List<InvoiceTrustModel>();
-            accounts = _requestManager.GetTrustAccountsWithCalculatedBal(billableId, invoiceId, true, false);
+            List<InvoiceTrustModel> accounts = _requestManager.GetTrustAccountsWithCalculatedBal(billableId, invoiceId, true, false);
             if (!MesaUtilsBase.CollectionIsNullOrEmpty(accounts))
             {
                 int trustAccountId;
@@ -2072,8 +2070,7 @@ namespace Domain.GalreTec
         /// </summary>
         private List<InvoiceTrustModel> TrustAccountsForReplenishment(Guid billableId, Guid invoiceId)
         {
-            List<InvoiceTrustModel> unprocessedAccounts = new List<InvoiceTrustModel>();
-            unprocessedAccounts = _requestManager.GetTrustAccountsWithCalculatedBal(billableId, invoiceId, false, true);
+            List<InvoiceTrustModel> unprocessedAccounts = _requestManager.GetTrustAccountsWithCalculatedBal(billableId, invoiceId, false, true);
 
             List<InvoiceTrustModel> invoiceReplenishment = new List<InvoiceTrustModel>();
             if (!MesaUtilsBase.CollectionIsNullOrEmpty(unprocessedAccounts))
@@ -2091,8 +2088,7 @@ namespace Domain.GalreTec
 
         private List<InvoiceTrustModel> RetainerAccountsForReplenishment(Guid billableId, Guid invoiceId)
         {
-            List<InvoiceTrustModel> unprocessedAccounts = new List<InvoiceTrustModel>();
-            unprocessedAccounts = _requestManager.GetTrustAccountsWithCalculatedBal(billableId, invoiceId, false, false);
+            List<InvoiceTrustModel> unprocessedAccounts = _requestManager.GetTrustAccountsWithCalculatedBal(billableId, invoiceId, false, false);
 
             List<InvoiceTrustModel> invoiceReplenishment = new List<InvoiceTrustModel>();
             if (!MesaUtilsBase.CollectionIsNullOrEmpty(unprocessedAccounts))
@@ -2118,18 +2114,18 @@ namespace Domain.GalreTec
             ret.ApplyConvenienceFee = MesaUtilsBase.ParseBoolean(_requestManager.GetObjectThenSystemSetting(ret.BillableId, "PaymentProcessor", "ApplyConvenienceFee"), false);
             ret.IsConvenienceFeeTaxable = MesaUtilsBase.ParseBoolean(_requestManager.GetObjectThenSystemSetting(ret.BillableId, "PaymentProcessor", "IsCreditCardConvenienceFeeTaxable"), false);
             decimal convFeeRate = MesaUtilsBase.ParseDecimal(_requestManager.GetObjectThenSystemSetting(ret.BillableId, "PaymentProcessor", "ConvenienceFeeRate"), 0);
-            decimal convFeTaxRate = MesaUtilsBase.ParseDecimal(_requestManager.GetObjectThenSystemSetting(ret.BillableId, "PaymentProcessor", "ConvenienceFeeTaxRate"), 0);
-            decimal convFeMinAmt = MesaUtilsBase.ParseDecimal(_requestManager.GetServerSetting("PaymentProcessor_MinAmountToHaveConvFeeApplied"), 0);
+            decimal convFeeTaxRate = MesaUtilsBase.ParseDecimal(_requestManager.GetObjectThenSystemSetting(ret.BillableId, "PaymentProcessor", "ConvenienceFeeTaxRate"), 0);
+            decimal convFeeMinAmt = MesaUtilsBase.ParseDecimal(_requestManager.GetServerSetting("PaymentProcessor_MinAmountToHaveConvFeeApplied"), 0);
             int fromOption = MesaUtilsBase.ParseInteger(_requestManager.GetObjectThenSystemSetting(ret.BillableId, "PaymentProcessor", "ConvenienceFeeApplyOptions"), 0);
 
             // 1 = invoice payments only, 2 = trust and retainer top-ups only, anything else = all
             // payments.
             switch (fromOption)
             {
-                case 1:
+                case (int)ConvFeeApplyOptions.BillPayments:
                     ret.option = ConvFeeApplyOptions.BillPayments;
                     break;
-                case 2:
+                case (int)ConvFeeApplyOptions.TrustAndRetainerReplenishments:
                     ret.option = ConvFeeApplyOptions.TrustAndRetainerReplenishments;
                     break;
                 default:
@@ -2142,7 +2138,7 @@ namespace Domain.GalreTec
             {
                 if (ret.option == ConvFeeApplyOptions.Both)
                 {
-                    if (convFeMinAmt < payment.AmountInDollars)
+                    if (convFeeMinAmt < payment.AmountInDollars)
                     {
                         ret.TotalConvenienceFeeWithTax = payment.AmountInDollars * convFeeRate;
                     }
@@ -2150,7 +2146,7 @@ namespace Domain.GalreTec
 
                 if (ret.option == ConvFeeApplyOptions.BillPayments)
                 {
-                    if (convFeMinAmt < ret.OperatingChargeAmount)
+                    if (convFeeMinAmt < ret.OperatingChargeAmount)
                     {
                         ret.TotalConvenienceFeeWithTax = ret.OperatingChargeAmount * convFeeRate;
                     }
@@ -2160,16 +2156,16 @@ namespace Domain.GalreTec
                 {
                     if (ret.hasMultipleAccounts)
                     {
-                        if (convFeMinAmt < ret.AmountToOperating + ret.AmountToDepositToTrust)
+                        if (convFeeMinAmt < ret.AmountToOperating + ret.AmountToDepositToTrust)
                         {
                             ret.TotalConvenienceFeeWithTax = (ret.AmountToOperating + ret.AmountToDepositToTrust) * convFeeRate;
                         }
                     }
-                    else if (ret.TrustAccount != null && ret.TrustAccount.IsRetainer && convFeMinAmt < ret.AmountToOperating)
+                    else if (ret.TrustAccount != null && ret.TrustAccount.IsRetainer && convFeeMinAmt < ret.AmountToOperating)
                     {
                         ret.TotalConvenienceFeeWithTax = ret.AmountToOperating * convFeeRate;
                     }
-                    else if (convFeMinAmt < ret.AmountToDepositToTrust)
+                    else if (convFeeMinAmt < ret.AmountToDepositToTrust)
                     {
                         ret.TotalConvenienceFeeWithTax = ret.AmountToDepositToTrust * convFeeRate;
                     }
@@ -2188,7 +2184,7 @@ namespace Domain.GalreTec
 
                     // The tax is taken on the rounded fee and rounded up. For example, 9.99 at
                     // 0.13 gives 1.2987, which becomes 1.30.
-                    ret.ConvenienceFeeTax = MesaUtilsBase.RoundDecimalUp(ret.TotalConvenienceFeeWithTax * convFeTaxRate, 2);
+                    ret.ConvenienceFeeTax = MesaUtilsBase.RoundDecimalUp(ret.TotalConvenienceFeeWithTax * convFeeTaxRate, 2);
                 }
 
                 // A zero fee clears ApplyConvenienceFee so recording adds no fee.
